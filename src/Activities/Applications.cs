@@ -15,7 +15,6 @@ using Android.Content;
 using Android.Support.V7.Widget;
 using BravaTra.Droid.Constants;
 using BravaTra.Droid.Utils;
-using Uri = Android.Net.Uri;
 using Android.Views;
 
 namespace BravaTra.Droid.Activities

@@ -6,7 +6,6 @@ using Android.Widget;
 using Android.Support.V7.Widget;
 using BravaTra.Droid.Constants;
 using BravaTra.Droid.Utils;
-using Uri=Android.Net.Uri;
 
 namespace BravaTra.Droid.Activities
 {

@@ -9,7 +9,6 @@ using Android.Support.V7.Widget;
 using BravaTra.Droid.Constants;
 using BravaTra.Droid.Utils;
 using Java.Lang;
-using Uri = Android.Net.Uri;
 
 namespace BravaTra.Droid.Activities
 {

@@ -8,7 +8,6 @@ using Android.Content;
 using Android.Views;
 using Android.Text;
 using Android.Content.Res;
-using Java.Text;
 using BravaTra.Droid.Utils;
 using Android.Graphics;
 using Android.Media;

@@ -12,10 +12,8 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Views.Animations;
-using Android.Webkit;
 using Android.Widget;
 
-using BravaTra.Droid.AccessibilityServices;
 using BravaTra.Droid.Utils;
 
 using Android.Support.Design.Widget;

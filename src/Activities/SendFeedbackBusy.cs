@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Net;
 using Android.OS;
-using Android.Preferences;
 using Android.Runtime;
 using Android.Support.V7.App;
 using Android.Views;

@@ -18,6 +18,7 @@ using Android.Util;
 
 using Java.Lang;
 
+using BravaTra.Droid;
 using BravaTra.Droid.Activities;
 using BravaTra.Droid.Net;
 using BravaTra.Droid.Services;
@@ -1163,6 +1164,24 @@ namespace com.quavilor.galdebex.services
 					case STATE_TRIP_WAIT: OnTripWait(); break;
 				}
 			}
+		}
+	}
+}
+
+namespace com.quavilor.galdebex.services
+{
+	public class BackgroundServiceBinder : Binder
+	{
+		private readonly com.quavilor.galdebex.services.BackgroundService service;
+
+		public BackgroundServiceBinder(com.quavilor.galdebex.services.BackgroundService service)
+		{
+			this.service = service;
+		}
+
+		public com.quavilor.galdebex.services.BackgroundService GetBackgroundService()
+		{
+			return service;
 		}
 	}
 }

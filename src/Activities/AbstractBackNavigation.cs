@@ -1,0 +1,81 @@
+using Android.App;
+using Android.Content;
+using Android.Content.Res;
+using Android.OS;
+using Android.Views;
+using Android.Support.V7.App;
+
+namespace BravaTra.Droid.Activities
+{
+	/// <summary>
+	/// Base of the screens reached from the drawer. The subclass sets its layout before calling
+	/// OnCreate, which makes the layout's toolbar the action bar with an Up button that goes back.
+	/// </summary>
+	public abstract class AbstractBackNavigation : AppCompatActivity
+	{
+		protected Android.Support.V7.Widget.Toolbar toolbar;
+		protected string selectedLanguage;
+
+		protected override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+
+			toolbar = FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
+			SetSupportActionBar(toolbar);
+			SupportActionBar.SetDisplayHomeAsUpEnabled(true);
+			SupportActionBar.SetHomeButtonEnabled(true);
+		}
+
+		public override bool OnOptionsItemSelected(IMenuItem item)
+		{
+			switch (item.ItemId)
+			{
+				case Android.Resource.Id.Home:
+					OnBackPressed();
+					return true;
+			}
+			return base.OnOptionsItemSelected(item);
+		}
+
+		protected void RestoreLanguage()
+		{
+			var settings = Application.Context.GetSharedPreferences("settings", FileCreationMode.Private);
+			selectedLanguage = settings.GetString("language", null);
+			UpdateLocale(selectedLanguage);
+		}
+
+		/// <summary>
+		/// Accepts "ll" or "ll-CC", as Home does. A null value leaves the locale unchanged.
+		/// </summary>
+		protected void UpdateLocale(string lang)
+		{
+			if (lang == null)
+				return;
+
+			Java.Util.Locale locale;
+			var split = lang.Split("-".ToCharArray());
+			if (split.Length > 1)
+				locale = new Java.Util.Locale(split[0], split[1]);
+			else
+				locale = new Java.Util.Locale(lang);
+
+			Java.Util.Locale.Default = locale;
+			if ((int)Build.VERSION.SdkInt > 24)
+			{
+				BaseContext.Resources.Configuration.SetLocale(locale);
+			}
+			else
+			{
+				var config = new Configuration();
+				config.SetLocale(locale);
+				BaseContext.Resources.UpdateConfiguration(config, BaseContext.Resources.DisplayMetrics);
+			}
+
+			UpdateUILanguage();
+		}
+
+		protected virtual void UpdateUILanguage()
+		{
+		}
+	}
+}
