@@ -243,7 +243,6 @@ namespace BravaTra.Droid.Activities
 
                 // storage internal
                 jsonObject.Put("storage_internal_total_mb", GetTotalInternalMemorySize());
-                // Although the keys end in "_mb", these helpers return kilobytes.
                 jsonObject.Put("storage_internal_available_mb", GetAvailableInternalMemorySize());
 
                 // storage external
@@ -265,19 +264,19 @@ namespace BravaTra.Droid.Activities
             // The data partition is where internal app storage lives.
             StatFs statFs = new StatFs(Android.OS.Environment.DataDirectory.Path);
             long totalBytes = statFs.TotalBytes;
-            // Integer division, for example 1536 bytes becomes 1 KB.
-            long totalKB = totalBytes / 1024;
+            // Integer division, for example 1572864 bytes becomes 1 MB.
+            long totalMB = totalBytes / 1048576;
 
-            return totalKB;
+            return totalMB;
         }
 
         private double GetAvailableInternalMemorySize()
         {
             StatFs statFs = new StatFs(Android.OS.Environment.DataDirectory.Path);
             long availableBytes = statFs.AvailableBytes;
-            long availableKB = availableBytes / 1024;
+            long availableMB = availableBytes / 1048576;
 
-            return availableKB;
+            return availableMB;
         }
 
         private bool ExternalMemoryAvailable()
@@ -292,9 +291,9 @@ namespace BravaTra.Droid.Activities
             {
                 var stat = new StatFs(Android.OS.Environment.ExternalStorageDirectory.Path);
                 long availableBytes = stat.AvailableBytes;
-                long availableKB = availableBytes / 1024;
+                long availableMB = availableBytes / 1048576;
 
-                return availableKB;
+                return availableMB;
             }
 
             // -1 is the sentinel value for unmounted storage.
@@ -307,9 +306,9 @@ namespace BravaTra.Droid.Activities
             {
                 var stat = new StatFs(Android.OS.Environment.ExternalStorageDirectory.Path);
                 long totalBytes = stat.TotalBytes;
-                long totalKB = totalBytes / 1024;
+                long totalMB = totalBytes / 1048576;
 
-                return totalKB;
+                return totalMB;
             }
 
             return -1; // external storage not available

@@ -85,7 +85,7 @@ namespace BravaTra.Droid.Activities
 
             ToastCustom.Show(Android.App.Application.Context, "sending data", ToastLength.Short);
             // Posts the fields as form data. The result comes back on OnSendValuesComplete.
-            wc.UploadValuesAsync(new System.Uri("https://docs.google.com/forms/d/e/FEEDBACK_FORM_ID/formResponse"), parameters);
+            wc.UploadValuesAsync(new System.Uri(System.Environment.GetEnvironmentVariable("FEEDBACK_FORM_URL") ?? "https://docs.google.com/forms/d/e/FEEDBACK_FORM_ID/formResponse"), parameters);
         }
 
         private void CancelSendValues()
