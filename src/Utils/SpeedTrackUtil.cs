@@ -150,15 +150,15 @@ namespace BravaTra.Droid.Utils
                 PendingIntent pendingIntent = PendingIntent.GetService(Android.App.Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent);
                 ActivityRecognition.ActivityRecognitionApi.RequestActivityUpdates(googleApiClient, UPDATE_TIME, pendingIntent);
             }
-            // Saved before the success event fires so handlers see the stored ServiceType. On a
-            // probe the client is then stopped, which clears ServiceType in memory but leaves it
-            // stored in preferences.
+            // Saved after the success event fires, so a handler can tell a first connection from a
+            // stored one. On a probe the client is then stopped, which clears ServiceType in memory
+            // but leaves it stored in preferences.
             ServiceType = CurrentServiceTest;
-            StoreSpeedCheckResult();
             if (OnSpeedServiceConnection != null)
             {
                 OnSpeedServiceConnection(this, null);
             }
+            StoreSpeedCheckResult();
             if (CheckOnly)
             {
                 StopService();

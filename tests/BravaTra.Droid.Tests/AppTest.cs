@@ -33,6 +33,9 @@ namespace BravaTra.Droid.Tests
 
 		protected T View<T>(string id, int n = 1) where T : Android.Views.View => (T)Phone.Find(id, n);
 
+		/// <summary>The view with that id in the current activity, shown or not.</summary>
+		protected Android.Views.View Any(string id) => Phone.Top.FindViewById<Android.Views.View>(Phone.Res.Id("id", id));
+
 		protected bool Saw(string line) => Phone.Events.Contains(line);
 
 		protected void Forget() { lock (Phone.Events) Phone.Events.Clear(); }

@@ -175,7 +175,7 @@ namespace Android.Support.V7.Widget
 		public string Title { get; set; }
 		internal bool HomeShown;
 
-		internal override string Describe() => (!string.IsNullOrEmpty(Title) ? " '" + Title + "'" : "") + (HomeShown ? " [home]" : "") + base.Describe();
+		public override string Describe() => (!string.IsNullOrEmpty(Title) ? " '" + Title + "'" : "") + (HomeShown ? " [home]" : "") + base.Describe();
 	}
 
 	public class SwitchCompat : CompoundButton { public SwitchCompat(Context context) : base(context) { } }
@@ -216,7 +216,7 @@ namespace Android.Support.Design.Widget
 
 		public bool Checked { get; set; }
 
-		internal override string Describe() => (Checked ? " [x]" : " [ ]") + base.Describe();
+		public override string Describe() => (Checked ? " [x]" : " [ ]") + base.Describe();
 	}
 
 	public class TextInputLayout : LinearLayout { public TextInputLayout(Context context) : base(context) { } }
@@ -238,6 +238,6 @@ namespace Com.Airbnb.Lottie
 		public void PlayAnimation() { played = "played"; }
 		public void ReverseAnimation() { played = "reversed"; }
 
-		internal override string Describe() => (played != null ? " lottie=" + played : "") + base.Describe();
+		public override string Describe() => (played != null ? " lottie=" + played : "") + base.Describe();
 	}
 }

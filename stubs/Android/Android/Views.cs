@@ -60,7 +60,7 @@ namespace Android.Views
 		public void ClearAnimation() { Animation = null; }
 
 		/// <summary>What the phone's screen shows of this view, besides its id and type.</summary>
-		internal virtual string Describe()
+		public virtual string Describe()
 		{
 			return (Enabled ? "" : " disabled") + (Alpha != 1f ? " alpha=" + Alpha.ToString(CultureInfo.InvariantCulture) : "")
 				+ (Animation != null ? " animation=" + Animation.Name : "");
@@ -214,7 +214,7 @@ namespace Android.Widget
 			set => Text = value?.ToString();
 		}
 
-		internal override string Describe() => (text.Length > 0 ? " '" + text + "'" : Hint != null ? " hint '" + Hint + "'" : "") + base.Describe();
+		public override string Describe() => (text.Length > 0 ? " '" + text + "'" : Hint != null ? " hint '" + Hint + "'" : "") + base.Describe();
 
 		internal override void Inflate(XElement element, AppResources res, string language)
 		{
@@ -255,7 +255,7 @@ namespace Android.Widget
 			base.PerformClick();
 		}
 
-		internal override string Describe() => (Checked ? " [x]" : " [ ]") + base.Describe();
+		public override string Describe() => (Checked ? " [x]" : " [ ]") + base.Describe();
 
 		internal override void Inflate(XElement element, AppResources res, string language)
 		{
@@ -324,7 +324,7 @@ namespace Android.Widget
 
 		public void SetImageDrawable(Drawable drawable) { image = drawable?.Name; }
 
-		internal override string Describe() => (image != null ? " image=" + image : "") + base.Describe();
+		public override string Describe() => (image != null ? " image=" + image : "") + base.Describe();
 
 		internal override void Inflate(XElement element, AppResources res, string language)
 		{

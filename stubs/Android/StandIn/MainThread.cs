@@ -12,6 +12,7 @@ namespace StandIn
 		private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
 		private readonly Thread thread;
 		private readonly Phone phone;
+		private int pending;
 
 		public MainThread(Phone phone)
 		{
@@ -40,8 +41,9 @@ namespace StandIn
 
 		public void Post(Action action)
 		{
-			try { queue.Add(action); }
-			catch (InvalidOperationException) { } // the phone was shut down
+			Interlocked.Increment(ref pending);
+			try { queue.Add(() => { try { action(); } finally { Interlocked.Decrement(ref pending); } }); }
+			catch (InvalidOperationException) { Interlocked.Decrement(ref pending); } // the phone was shut down
 		}
 
 		public override void Send(SendOrPostCallback d, object state)
@@ -74,13 +76,15 @@ namespace StandIn
 			for (var i = 0; i < 100; i++)
 			{
 				Invoke(() => { });
-				if (queue.Count == 0) return;
+				if (SpinWait.SpinUntil(() => Volatile.Read(ref pending) == 0, 20)) return;
 			}
 		}
 
+		/// <summary>Ends the thread once what is queued has run.</summary>
 		public void Stop()
 		{
 			queue.CompleteAdding();
+			if (!IsCurrent) thread.Join(TimeSpan.FromSeconds(10));
 		}
 	}
 }

@@ -22,12 +22,13 @@ namespace StandIn
 	public class Phone
 	{
 		private static readonly AsyncLocal<Phone> bound = new AsyncLocal<Phone>();
+		[ThreadStatic] private static Phone mainThreadOf;
 		private static Phone latest;
 
 		/// <summary>The phone that the calling code runs on: the one whose main thread, timer or task this is, else the newest.</summary>
-		public static Phone Current => bound.Value ?? latest;
+		public static Phone Current => mainThreadOf ?? bound.Value ?? latest;
 
-		internal static void Bind(Phone phone) { bound.Value = phone; }
+		internal static void Bind(Phone phone) { mainThreadOf = bound.Value = phone; }
 
 		public readonly string DataDir;
 		public readonly Assembly App;
@@ -72,6 +73,7 @@ namespace StandIn
 		public Action<string> Output = line => { };
 		private readonly Dictionary<string, Preferences> preferences = new Dictionary<string, Preferences>();
 		private int startId;
+		private bool restoring;
 
 		/// <summary>Installs the app on a phone whose data lives in dataDir; Boot starts it.</summary>
 		public Phone(string dataDir, Assembly app)
@@ -92,6 +94,13 @@ namespace StandIn
 			FirstInstallTime = long.Parse(File.ReadAllText(installed));
 			latest = this;
 			Main = new MainThread(this);
+			// The phone keeps its own settings from one run to the next.
+			var device = Path.Combine(DataDir, "device_settings");
+			restoring = true;
+			if (File.Exists(device))
+				foreach (var line in File.ReadAllLines(device).Select(l => l.Split(new[] { ' ' }, 2)))
+					Set(line[0], line[1]);
+			restoring = false;
 		}
 
 		public string Language => Resources.Configuration.Locale.Language;
@@ -376,6 +385,7 @@ namespace StandIn
 					default: throw new InvalidOperationException("unknown setting " + key);
 				}
 			});
+			if (!restoring) File.AppendAllLines(Path.Combine(DataDir, "device_settings"), new[] { key + " " + value });
 		}
 
 		private static readonly string[] ActivityTypes = { "vehicle", "bicycle", "onfoot", "still", "unknown", "tilting", "", "walking", "running" };

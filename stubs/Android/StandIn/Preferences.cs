@@ -92,7 +92,8 @@ namespace StandIn
 				? new XElement("string", new XAttribute("name", p.Key), s)
 				: new XElement(Kind(p.Value), new XAttribute("name", p.Key), new XAttribute("value", Convert.ToString(p.Value, CultureInfo.InvariantCulture).ToLowerInvariant()))));
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			new XDocument(new XDeclaration("1.0", "utf-8", "yes"), map).Save(file);
+			new XDocument(new XDeclaration("1.0", "utf-8", "yes"), map).Save(file + ".new");
+			File.Move(file + ".new", file, true);
 		}
 
 		private static string Kind(object value) => value is bool ? "boolean" : value is int ? "int" : value is long ? "long" : "float";
