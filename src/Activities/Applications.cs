@@ -264,8 +264,7 @@ namespace BravaTra.Droid.Activities
 
 		private void StorePreferences()
 		{
-			// Clear() is never committed on this editor. The clear only takes effect if a commit
-			// happens, so keys for apps no longer listed may stay stored.
+			// Clears the stored apps first, so keys for apps no longer listed are dropped.
 			ClearPreferences();
 
 			var preferences = ApplicationContext.GetSharedPreferences("active_applications", FileCreationMode.Private);
@@ -320,6 +319,7 @@ namespace BravaTra.Droid.Activities
 			var preferences = ApplicationContext.GetSharedPreferences("active_applications", FileCreationMode.Private);
 			var editor = preferences.Edit();
 			editor.Clear();
+			editor.Commit();
 		}
 
 		/// <summary>
@@ -463,9 +463,9 @@ namespace BravaTra.Droid.Activities
 				}
 			}
 
-			// Reports the last switch as the SMS setting. This assumes the SMS app was added last;
-			// if no SMS app is installed, the last row belongs to some other app.
-			if (ApplicationSwitches.Count > 0)
+			// Reports the last switch as the SMS setting, only when the last row is the SMS app that
+			// GetMatchingApplications adds last (Messages or the default SMS app).
+			if (ApplicationSwitches.Count > 0 && (ApplicationPackageNames.Last() == "com.google.android.apps.messaging" || ApplicationPackageNames.Last() == Telephony.Sms.GetDefaultSmsPackage(this)))
 			{
 				var value = ApplicationSwitches.ElementAt(ApplicationSwitches.Count - 1).Checked.ToString().ToLower();
 				AnalyticsUtil.SettingChangeEvent(AnalyticsUtil.SETTING_APPLICATION_SMS, value);
