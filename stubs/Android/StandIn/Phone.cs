@@ -116,6 +116,10 @@ namespace StandIn
 				AppContext = new Application();
 				var launcher = App.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 				StartActivity(new Intent(AppContext, launcher));
+				var sticky = Path.Combine(DataDir, "sticky_services");
+				if (File.Exists(sticky))
+					foreach (var name in File.ReadAllLines(sticky))
+						StartService(App.GetType(name), null);
 			});
 			Main.Settle();
 		}
@@ -193,11 +197,13 @@ namespace StandIn
 
 		// Services and broadcasts
 
-		internal void StartService(Intent intent)
+		internal void StartService(Intent intent) => StartService(intent.Component, intent);
+
+		/// <summary>Starts the service once and hands it the intent; a null intent is the system's restart of a sticky service.</summary>
+		private void StartService(Type type, Intent intent)
 		{
 			Main.Post(() =>
 			{
-				var type = intent.Component;
 				if (!Services.TryGetValue(type, out var service))
 				{
 					service = (Service)Activator.CreateInstance(type);
@@ -205,7 +211,7 @@ namespace StandIn
 					Record("service started: " + type.Name);
 					service.OnCreate();
 				}
-				service.OnStartCommand(intent, 0, ++startId);
+				Sticky(type, service.OnStartCommand(intent, 0, ++startId) == StartCommandResult.Sticky);
 			});
 		}
 
@@ -213,10 +219,21 @@ namespace StandIn
 		{
 			Main.Post(() =>
 			{
+				Sticky(type, false);
 				if (!Services.Remove(type, out var service)) return;
 				Record("service stopped: " + type.Name);
 				service.OnDestroy();
 			});
+		}
+
+		// The system restarts a sticky service when the app's process starts again.
+		private void Sticky(Type type, bool sticky)
+		{
+			var file = Path.Combine(DataDir, "sticky_services");
+			var names = File.Exists(file) ? File.ReadAllLines(file).ToList() : new List<string>();
+			names.Remove(type.FullName);
+			if (sticky) names.Add(type.FullName);
+			File.WriteAllLines(file, names);
 		}
 
 		internal void SendBroadcast(Intent intent)

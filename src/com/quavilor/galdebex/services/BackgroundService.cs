@@ -523,9 +523,7 @@ namespace com.quavilor.galdebex.services
 		{
 			var sharedPrefs = Application.Context.GetSharedPreferences("global", FileCreationMode.Private);
 			var startTimestamp = sharedPrefs.GetLong("trip_timestamp_start", 0);
-			// The stop time is in .NET ticks, while the start time was saved in Unix time, so the
-			// duration mixes units.
-			var stopTimestamp = DateTime.UtcNow.Ticks;
+			var stopTimestamp = DateUtil.ToUnixTime(DateTime.Now);
 			var duration = stopTimestamp - startTimestamp;
 
 			var editor = sharedPrefs.Edit();
@@ -679,6 +677,7 @@ namespace com.quavilor.galdebex.services
 			}
 
 			this.speedTrackUtil = new SpeedTrackUtil();
+			this.speedTrackUtil.ServiceType = Application.Context.GetSharedPreferences("global", FileCreationMode.Private).GetString("speed_service_type", null);
 
 			switch (this.speedTrackUtil.ServiceType)
 			{
