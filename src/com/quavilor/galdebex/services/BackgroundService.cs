@@ -1165,10 +1165,7 @@ namespace com.quavilor.galdebex.services
 			}
 		}
 	}
-}
 
-namespace com.quavilor.galdebex.services
-{
 	public class BackgroundServiceBinder : Binder
 	{
 		private readonly com.quavilor.galdebex.services.BackgroundService service;
