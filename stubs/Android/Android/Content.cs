@@ -122,7 +122,6 @@ namespace Android.Content
 		bool Contains(string key);
 		string GetString(string key, string defValue);
 		bool GetBoolean(string key, bool defValue);
-		int GetInt(string key, int defValue);
 		long GetLong(string key, long defValue);
 		ISharedPreferencesEditor Edit();
 		void RegisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener);
@@ -133,7 +132,6 @@ namespace Android.Content
 	{
 		ISharedPreferencesEditor PutString(string key, string value);
 		ISharedPreferencesEditor PutBoolean(string key, bool value);
-		ISharedPreferencesEditor PutInt(string key, int value);
 		ISharedPreferencesEditor PutLong(string key, long value);
 		ISharedPreferencesEditor Remove(string key);
 		ISharedPreferencesEditor Clear();
@@ -148,7 +146,7 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-	public enum ScreenOrientation { Unspecified = -1, Portrait = 1 }
+	public enum ScreenOrientation { Portrait = 1 }
 
 	[Flags]
 	public enum ConfigChanges { Locale = 4, Orientation = 128, ScreenSize = 1024 }
@@ -223,7 +221,6 @@ namespace Android.Content.Res
 		public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();
 
 		public string GetText(int id) => Phone.Current.Res.String(id, Configuration.Locale.Language);
-		public string GetString(int id) => GetText(id);
 		public string[] GetStringArray(int id) => Phone.Current.Res.StringArray(id, Configuration.Locale.Language);
 
 		public void UpdateConfiguration(Configuration config, DisplayMetrics metrics)

@@ -103,9 +103,7 @@ namespace Android.Util
 	{
 		private static int Write(string level, string tag, string msg) { Console.Error.WriteLine(level + "/" + tag + ": " + msg); return 0; }
 		public static int Debug(string tag, string msg) => Write("D", tag, msg);
-		public static int Info(string tag, string msg) => Write("I", tag, msg);
 		public static int Warn(string tag, string msg) => Write("W", tag, msg);
-		public static int Error(string tag, string msg) => Write("E", tag, msg);
 	}
 
 	public class DisplayMetrics : Java.Lang.Object

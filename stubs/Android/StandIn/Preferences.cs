@@ -47,7 +47,6 @@ namespace StandIn
 		public bool Contains(string key) { lock (values) return values.ContainsKey(key); }
 		public string GetString(string key, string defValue) => Get(key, defValue);
 		public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
-		public int GetInt(string key, int defValue) => Get(key, defValue);
 		public long GetLong(string key, long defValue) => Get(key, defValue);
 		public ISharedPreferencesEditor Edit() => new Editor(this);
 
@@ -109,7 +108,6 @@ namespace StandIn
 			private ISharedPreferencesEditor Put(string key, object value) { changes[key] = value; return this; }
 			public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
 			public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-			public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
 			public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
 			public ISharedPreferencesEditor Remove(string key) => Put(key, null);
 			public ISharedPreferencesEditor Clear() { clear = true; return this; }
