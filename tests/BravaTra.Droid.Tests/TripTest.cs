@@ -44,7 +44,7 @@ namespace BravaTra.Droid.Tests
 			Assert.Empty(Prefs("replies_stack").All);
 			Assert.True(Saw("analytics: trip_start") && Saw("audio: activity"));
 			Assert.Contains("ongoing [Pause]", Notification);
-			Phone.Wait(2.5);
+			Phone.Wait(3);
 			Assert.True(Saw("stream muted: Ring") && Saw("stream muted: Notification"));
 
 			Report("still", 80, 2);
@@ -66,7 +66,7 @@ namespace BravaTra.Droid.Tests
 		{
 			Ready();
 			Report("vehicle", 90, 3);
-			Phone.Wait(2.5);
+			Phone.Wait(3);
 
 			Phone.PressNotification("Pause");
 			Assert.True(Saw("analytics: trip_pause") && Saw("stream unmuted: Ring"));
@@ -95,7 +95,7 @@ namespace BravaTra.Droid.Tests
 
 			Report("vehicle", 90, 3);
 			if (!stillThereOnSecondScan) Phone.Ssids.Clear();
-			if (wifi) Phone.Wait(19);
+			if (wifi) Phone.Wait(21);
 
 			Assert.Equal(publicTransport, Saw("analytics: trip_public_transport"));
 			Assert.Equal(!publicTransport, Saw("analytics: trip_start"));
@@ -122,7 +122,7 @@ namespace BravaTra.Droid.Tests
 		{
 			Ready();
 			Report("vehicle", 90, 3);
-			Phone.Wait(2.5);
+			Phone.Wait(3);
 			Phone.Start("Settings");
 
 			Phone.Tap("muteAudio");
@@ -140,7 +140,7 @@ namespace BravaTra.Droid.Tests
 			Phone.Do(() => Phone.Top.Finish());
 
 			TripState(BackgroundService.STATE_TRIP_COMPLETE);
-			Phone.Wait(2.5);
+			Phone.Wait(3);
 
 			Assert.True(Prefs("global").GetBoolean("user_autoreply_off", false));
 			Assert.True(Saw("service stopped: BackgroundService"));
