@@ -292,6 +292,8 @@ namespace StandIn
 						yield return v;
 		}
 
+		private Android.Support.V4.Widget.DrawerLayout OpenDrawer => Visible(Top?.ContentView).OfType<Android.Support.V4.Widget.DrawerLayout>().FirstOrDefault(d => d.IsOpen);
+
 		public void Tap(string id, int n = 1)
 		{
 			Do(() =>
@@ -317,7 +319,7 @@ namespace StandIn
 					Top.OnOptionsItemSelected(new MenuItem(Android.Resource.Id.Home, null));
 					return;
 				}
-				var drawer = Visible(Top?.ContentView).OfType<Android.Support.V4.Widget.DrawerLayout>().FirstOrDefault(d => d.IsOpen);
+				var drawer = OpenDrawer;
 				var nav = drawer?.Children.OfType<Android.Support.Design.Widget.NavigationView>().FirstOrDefault();
 				if (nav == null) throw new InvalidOperationException("no open menu on the screen");
 				nav.Select(Res.Id("id", id));
@@ -339,7 +341,7 @@ namespace StandIn
 		{
 			Do(() =>
 			{
-				var drawer = Visible(Top?.ContentView).OfType<Android.Support.V4.Widget.DrawerLayout>().FirstOrDefault(d => d.IsOpen);
+				var drawer = OpenDrawer;
 				if (Dialog != null) Dialog = null;
 				else if (SystemScreen != null) { SystemScreen = null; Top?.Show(); }
 				else if (InBackground || Top == null) return;
@@ -477,8 +479,7 @@ namespace StandIn
 			var text = new StringBuilder();
 			text.AppendLine("== " + activity.GetType().Name + ": " + Title(activity) + (activity.Window.Fullscreen ? " (full screen)" : "") + " ==");
 			Describe(activity.ContentView, 0, text);
-			foreach (var drawer in Visible(activity.ContentView).OfType<Android.Support.V4.Widget.DrawerLayout>().Where(d => d.IsOpen))
-				foreach (var nav in drawer.Children.OfType<Android.Support.Design.Widget.NavigationView>())
+			foreach (var nav in OpenDrawer?.Children.OfType<Android.Support.Design.Widget.NavigationView>() ?? Enumerable.Empty<Android.Support.Design.Widget.NavigationView>())
 					text.AppendLine("drawer open: " + string.Join(", ", nav.Menu.Items.Select(i => Res.Name(i.ItemId) + " '" + i.TitleFormatted + "'")));
 			if (Dialog != null) text.AppendLine(Dialog.ToString());
 			return text.ToString().TrimEnd();
