@@ -49,7 +49,7 @@ namespace Device
 					}
 					Console.WriteLine(phone.Screen());
 				}
-				catch (Exception e) when (e is InvalidOperationException || e is ArgumentException || e is FormatException)
+				catch (Exception e) when (e is InvalidOperationException || e is ArgumentException || e is FormatException || e is NotFoundException || e is InvalidCastException)
 				{
 					Console.WriteLine("error: " + e.Message);
 				}
