@@ -1,6 +1,5 @@
 using Android.App;
 using Android.Content;
-using Android.Content.Res;
 using Android.OS;
 using Android.Views;
 using Android.Support.V7.App;
@@ -45,31 +44,14 @@ namespace BravaTra.Droid.Activities
 		}
 
 		/// <summary>
-		/// Accepts "ll" or "ll-CC", as Home does. A null value leaves the locale unchanged.
+		/// Sets the locale through LocaleUtil, as Home does. A null value leaves the locale unchanged.
 		/// </summary>
 		protected void UpdateLocale(string lang)
 		{
 			if (lang == null)
 				return;
 
-			Java.Util.Locale locale;
-			var split = lang.Split("-".ToCharArray());
-			if (split.Length > 1)
-				locale = new Java.Util.Locale(split[0], split[1]);
-			else
-				locale = new Java.Util.Locale(lang);
-
-			Java.Util.Locale.Default = locale;
-			if ((int)Build.VERSION.SdkInt > 24)
-			{
-				BaseContext.Resources.Configuration.SetLocale(locale);
-			}
-			else
-			{
-				var config = new Configuration();
-				config.SetLocale(locale);
-				BaseContext.Resources.UpdateConfiguration(config, BaseContext.Resources.DisplayMetrics);
-			}
+			Utils.LocaleUtil.SetLocale(BaseContext, lang);
 
 			UpdateUILanguage();
 		}

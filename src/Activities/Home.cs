@@ -413,34 +413,14 @@ namespace BravaTra.Droid.Activities
         }
 
         /// <summary>
-        /// Accepts "ll" or "ll-CC". For example, "nl-BE" becomes Locale("nl", "BE"). A null value
-        /// leaves the locale unchanged.
+        /// Sets the locale through LocaleUtil. A null value leaves the locale unchanged.
         /// </summary>
         private void UpdateLocale(string lang)
         {
             if (lang == null)
                 return;
 
-            Java.Util.Locale locale;
-            var split = lang.Split("-".ToCharArray());
-            if (split.Length > 1)
-                locale = new Java.Util.Locale(split[0], split[1]);
-            else
-                locale = new Java.Util.Locale(lang);
-             
-            Java.Util.Locale.Default = locale;
-            // Above API 24, the existing Configuration object is changed in place. At API 24 and
-            // below, a fresh Configuration is pushed with UpdateConfiguration.
-            if ((int)Build.VERSION.SdkInt > 24)
-            {
-                BaseContext.Resources.Configuration.SetLocale(locale);
-            }
-            else
-            {
-                var config = new Configuration();
-                config.SetLocale(locale);
-                BaseContext.Resources.UpdateConfiguration(config, BaseContext.Resources.DisplayMetrics); 
-            }
+            Utils.LocaleUtil.SetLocale(BaseContext, lang);
 
             UpdateUILanguage();
         }
