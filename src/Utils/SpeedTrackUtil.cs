@@ -181,7 +181,7 @@ namespace BravaTra.Droid.Utils
             StartService();
         }
 
-        private string RetrieveSpeedCheckResult()
+        public string RetrieveSpeedCheckResult()
         {
             ISharedPreferences preferences = Android.App.Application.Context.GetSharedPreferences("global", FileCreationMode.Private);
             return preferences.GetString("speed_service_type", null);

@@ -677,7 +677,7 @@ namespace com.quavilor.galdebex.services
 			}
 
 			this.speedTrackUtil = new SpeedTrackUtil();
-			this.speedTrackUtil.ServiceType = Application.Context.GetSharedPreferences("global", FileCreationMode.Private).GetString("speed_service_type", null);
+			this.speedTrackUtil.ServiceType = this.speedTrackUtil.RetrieveSpeedCheckResult();
 
 			switch (this.speedTrackUtil.ServiceType)
 			{
