@@ -80,8 +80,8 @@ namespace BravaTra.Droid.Activities
             await Task.Delay(3000);
 
             // Covers a cancel during the delay. The WebClient already exists, so CancelSendValues
-            // has disposed it and closed the screen.
-            if (cancelled) return;
+            // has disposed it and closed the screen. Leaving the screen with back cancels too.
+            if (cancelled || IsFinishing) return;
 
             ToastCustom.Show(Android.App.Application.Context, "sending data", ToastLength.Short);
             // Posts the fields as form data. The result comes back on OnSendValuesComplete.

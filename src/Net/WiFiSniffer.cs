@@ -19,10 +19,10 @@ namespace BravaTra.Droid.Net
         public List<string> WiFiNetworks;
         public event EventHandler OnWifiNetworksFound;
         /// <summary>
-        /// Static, so it is shared by all instances; a non-null value means a scan is already
-        /// registered.
+        /// Kept per instance; a non-null value means this receiver is already registered for a
+        /// scan.
         /// </summary>
-        private static WifiManager wifi;
+        private WifiManager wifi;
 
         public WifiSniffer() : base()
         {
@@ -55,15 +55,16 @@ namespace BravaTra.Droid.Net
                 WiFiNetworks.Add(scanResult.Ssid);
             }
 
-            if (OnWifiNetworksFound != null)
-            {
-                OnWifiNetworksFound(this, null);
-            }
             if (wifi != null)
             {
                 wifi.Dispose();
-                // Resetting to null lets the next GetWifiNetworks call register again.
+                // Resetting to null before the event lets the next GetWifiNetworks call, even
+                // from a handler, register again.
                 wifi = null;
+            }
+            if (OnWifiNetworksFound != null)
+            {
+                OnWifiNetworksFound(this, null);
             }
         }
 

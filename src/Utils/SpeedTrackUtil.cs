@@ -128,7 +128,12 @@ namespace BravaTra.Droid.Utils
                 // code 0 and flags, or the removal will not find the registered updates.
                 PendingIntent pendingIntent = PendingIntent.GetService(Android.App.Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent);
 
-                ActivityRecognition.ActivityRecognitionApi.RemoveActivityUpdates(googleApiClient, pendingIntent);
+                // Only an activity recognition client holds updates; a location services client
+                // lacks that API.
+                if (CurrentServiceTest == SERVICE_ACTIVITY_RECOGNITION)
+                {
+                    ActivityRecognition.ActivityRecognitionApi.RemoveActivityUpdates(googleApiClient, pendingIntent);
+                }
 
                 googleApiClient.Disconnect();
                 googleApiClient.Dispose();
@@ -144,7 +149,7 @@ namespace BravaTra.Droid.Utils
 
         void GoogleApiClient.IConnectionCallbacks.OnConnected(Bundle connectionHint)
         {
-            if (!CheckOnly)
+            if (!CheckOnly && CurrentServiceTest == SERVICE_ACTIVITY_RECOGNITION)
             {
                 Intent intent = new Intent(Android.App.Application.Context, typeof(com.quavilor.galdebex.services.ActivityRecognitionService));
                 PendingIntent pendingIntent = PendingIntent.GetService(Android.App.Application.Context, 0, intent, PendingIntentFlags.UpdateCurrent);

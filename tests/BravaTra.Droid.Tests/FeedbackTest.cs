@@ -73,8 +73,10 @@ namespace BravaTra.Droid.Tests
 			Assert.Equal("Home", Phone.Top.GetType().Name);
 		}
 
-		[Fact]
-		public void CancelWithinThreeSecondsPostsNothingAndReturnsToTheForm()
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void CancelOrBackWithinThreeSecondsPostsNothingAndReturnsToTheForm(bool cancel)
 		{
 			var server = new FormServer.Server();
 			var port = FreePort();
@@ -83,7 +85,7 @@ namespace BravaTra.Droid.Tests
 			{
 				Submit(port, () =>
 				{
-					Phone.Tap("cancelButton");
+					if (cancel) Phone.Tap("cancelButton"); else Phone.Back();
 					Phone.Wait(4);
 				});
 				lock (server.Forms) Assert.Empty(server.Forms);

@@ -98,9 +98,24 @@ namespace BravaTra.Droid.Tests
 			if (wifi) Phone.Wait(21);
 
 			Assert.Equal(publicTransport, Saw("analytics: trip_public_transport"));
+			Assert.Equal(publicTransport, Saw("audio: public_transport"));
 			Assert.Equal(!publicTransport, Saw("analytics: trip_start"));
 			Assert.Equal(publicTransport ? "no notifications" : "'You are driving: auto-replies are on' ongoing [Pause]", Notification);
 			Assert.Equal(!publicTransport, Prefs("global").GetBoolean("trip_active", false));
+
+			Forget();
+			Report("vehicle", 90, 3);
+			Assert.False(Saw("audio: public_transport_detection"));
+		}
+
+		[Fact]
+		public void EachWifiSnifferHearsTheScanItAskedFor()
+		{
+			Phone.Ssids.Add("WiFi in de trein");
+			Phone.Boot();
+			var sniffers = new[] { new BravaTra.Droid.Net.WifiSniffer(), new BravaTra.Droid.Net.WifiSniffer() };
+			Phone.Do(() => { foreach (var sniffer in sniffers) sniffer.GetWifiNetworks(); });
+			Assert.All(sniffers, sniffer => Assert.Equal(new[] { "WiFi in de trein" }, sniffer.WiFiNetworks));
 		}
 
 		[Fact]
@@ -115,6 +130,19 @@ namespace BravaTra.Droid.Tests
 			Phone.ReportLocation(0);
 			Phone.ReportLocation(0);
 			Assert.True(Saw("audio: waiting"));
+		}
+
+		[Fact]
+		public void ServiceFallsBackToGpsWhenActivityRecognitionIsLostAfterTheProbe()
+		{
+			Phone.NotificationAccess = true;
+			Phone.Boot();
+			Assert.Equal("activity_recognition", Prefs("global").GetString("speed_service_type", null));
+			Phone.ActivityRecognition = false;
+			Phone.Start("Applications");
+			Phone.Tap("switch_onoff", 2);
+
+			Assert.Equal("gps", Prefs("global").GetString("speed_service_type", null));
 		}
 
 		[Fact]

@@ -92,7 +92,9 @@ namespace Android.App
 
 		public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
 
-		public void Finish() => Phone.Current.Finish(this);
+		public bool IsFinishing { get; private set; }
+
+		public void Finish() { IsFinishing = true; Phone.Current.Finish(this); }
 
 		public bool MoveTaskToBack(bool nonRoot)
 		{

@@ -39,7 +39,7 @@ namespace Android.Gms.Common.Apis
 
 	public class GoogleApiClient : Java.Lang.Object
 	{
-		private Api api;
+		internal Api api;
 		private IConnectionCallbacks callbacks;
 		private IOnConnectionFailedListener failedListener;
 		private bool disposed;
@@ -162,6 +162,7 @@ namespace Android.Gms.Location
 	{
 		public void RequestActivityUpdates(GoogleApiClient client, long detectionIntervalMillis, PendingIntent callbackIntent)
 		{
+			CheckApi(client);
 			if (!client.IsConnected) throw new InvalidOperationException("GoogleApiClient is not connected yet.");
 			var updates = Phone.Current.ActivityUpdates;
 			if (!updates.Contains(callbackIntent)) updates.Add(callbackIntent);
@@ -169,7 +170,14 @@ namespace Android.Gms.Location
 
 		public void RemoveActivityUpdates(GoogleApiClient client, PendingIntent callbackIntent)
 		{
+			CheckApi(client);
 			Phone.Current.ActivityUpdates.Remove(callbackIntent);
+		}
+
+		/// <summary>As Play services does, refuses a client built without the activity recognition API.</summary>
+		private static void CheckApi(GoogleApiClient client)
+		{
+			if (client.api != ActivityRecognition.API) throw new ArgumentException("GoogleApiClient is not configured to use the ActivityRecognition API.");
 		}
 	}
 

@@ -321,6 +321,13 @@ namespace com.quavilor.galdebex.services
 				HideNotification();
 			}
 
+			if (AboveSpeedThresholdUpdatesTimer != null)
+			{
+				AboveSpeedThresholdUpdatesTimer.Dispose();
+				AboveSpeedThresholdUpdatesTimer = null;
+			}
+			ClearWaitTimeout();
+
 			if (apiClient != null)
 			{
 				// Only the GPS path owns the location request. With activity recognition the
@@ -515,6 +522,9 @@ namespace com.quavilor.galdebex.services
 			ShowNotification();
 
 			MarkTripAsComplete();
+			// MarkTripAsComplete clears the state; public transport stays until the wait timeout
+			// completes it.
+			_state = STATE_TRIP_PUBLIC_TRANSPORT;
 		}
 
 		// Runs unawaited from its callers. Clearing the state and counters happens before the
@@ -827,11 +837,11 @@ namespace com.quavilor.galdebex.services
 #pragma warning restore 0618
 		}
 
-		// Shows nothing unless a trip was started. The audio cue plays even when the status
-		// notification is turned off.
+		// Shows nothing unless a trip was started or public transport was detected. The audio cue
+		// plays even when the status notification is turned off.
 		private void ShowNotification()
 		{
-			if (!TripActive)
+			if (!TripActive && State != STATE_TRIP_PUBLIC_TRANSPORT)
 			{
 				return;
 			}
