@@ -133,8 +133,7 @@ namespace com.quavilor.galdebex.services
 						break;
 					case ACTIVITY_BICYCLE:
 						// Cue choice only; the speed decision is made separately in
-						// OnActivitySpeedChange. LOCATION_UPDATE_TIME is used here as the value
-						// 60.
+						// OnActivitySpeedChange.
 						if (confidence >= 100)
 							AudioUtil.PlayAudio(Resource.Raw.cycling100);
 						else if (confidence >= 95)
@@ -147,7 +146,7 @@ namespace com.quavilor.galdebex.services
 							AudioUtil.PlayAudio(Resource.Raw.cycling80);
 						else if (confidence >= 75)
 							AudioUtil.PlayAudio(Resource.Raw.cycling75);
-						else if (confidence >= LOCATION_UPDATE_TIME)
+						else if (confidence >= 60)
 							AudioUtil.PlayAudio(Resource.Raw.cycling60);
 						else if (confidence == 0)
 							AudioUtil.PlayAudio(Resource.Raw.cycling0);
