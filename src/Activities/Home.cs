@@ -42,7 +42,7 @@ namespace BravaTra.Droid.Activities
         {
             Log.Debug(TAG, "OnCreate -- Build 0.2");
 
-            // Set devide language
+            // Set device language
             var config = BaseContext.Resources.Configuration;
             var lang = config.Locale.ToLanguageTag();
             ISharedPreferences globalSettings = Application.Context.GetSharedPreferences("global", FileCreationMode.Private);
@@ -449,7 +449,7 @@ namespace BravaTra.Droid.Activities
             }
         }
 
-        private void ShowNotiticationsSettings()
+        private void ShowNotificationsSettings()
         {
             // ClearTop is added so that reopening this settings screen does not stack extra copies
             // of it.
@@ -460,7 +460,7 @@ namespace BravaTra.Droid.Activities
             Utils.AnalyticsUtil.LogEvent(Utils.AnalyticsUtil.EVENT_ERROR_DIALOG_NOTIFICATION_ALLOW);
         }
 
-        private void DenyNotiticationsSettings()
+        private void DenyNotificationsSettings()
         {
             Utils.AnalyticsUtil.LogEvent(Utils.AnalyticsUtil.EVENT_ERROR_DIALOG_NOTIFICATION_DENY);
         }
@@ -533,7 +533,7 @@ namespace BravaTra.Droid.Activities
             switch (((FrameLayout)sender).Id)
             {
                 case Resource.Id.error_notification_layout:
-                    ShowNotiticationsSettings();
+                    ShowNotificationsSettings();
                     return;
                 case Resource.Id.error_application_access_layout:
                     ShowApplicationsSettings();
@@ -551,8 +551,8 @@ namespace BravaTra.Droid.Activities
                 // Notifications
                 case Resource.Id.error_notification_info_button:
                     ShowAlertDialog(GetText(Resource.String.notification_access_title), GetText(Resource.String.notification_access_body),
-                        GetText(Resource.String.accept_label), ShowNotiticationsSettings,
-                        GetText(Resource.String.decline_label), DenyNotiticationsSettings);
+                        GetText(Resource.String.accept_label), ShowNotificationsSettings,
+                        GetText(Resource.String.decline_label), DenyNotificationsSettings);
 
                     Utils.AnalyticsUtil.LogEvent(Utils.AnalyticsUtil.EVENT_ERROR_DIALOG_NOTIFICATION);
 

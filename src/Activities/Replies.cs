@@ -39,7 +39,7 @@ namespace BravaTra.Droid.Activities
 		/// Hides the own-reply option, its text input and the preview button. It is called again
 		/// after every show or hide, so these stay hidden whatever choice is made.
 		/// </summary>
-		private void HIDE_PHASE_2()
+		private void HideOwnReplyOption()
 		{
 			var radioButton = FindViewById<RadioButton>(Resource.Id.reply_own);
 			radioButton.Visibility = ViewStates.Gone;
@@ -62,7 +62,7 @@ namespace BravaTra.Droid.Activities
 			SetupRadioUI();
 			RestoreLanguage();
 
-			HIDE_PHASE_2();
+			HideOwnReplyOption();
 
 			AnalyticsUtil.ScreenOpenEvent(AnalyticsUtil.SCREEN_REPLIES);
 		}
@@ -70,14 +70,14 @@ namespace BravaTra.Droid.Activities
 		protected override void OnResume()
 		{
 			Log.Debug(TAG, "OnResume");
-			HIDE_PHASE_2();
+			HideOwnReplyOption();
 			base.OnResume();
 		}
 
 		protected override void OnRestart()
 		{
 			Log.Debug(TAG, "OnRestart");
-			HIDE_PHASE_2();
+			HideOwnReplyOption();
 			base.OnRestart();
 		}
 
@@ -161,14 +161,14 @@ namespace BravaTra.Droid.Activities
 			ownReplyInput.Text = ownReply;
 			ownReplyInputLayout.Visibility = ViewStates.Visible;
 			viewReplyButton.Visibility = ViewStates.Gone;
-			HIDE_PHASE_2();
+			HideOwnReplyOption();
 		}
 
 		private void HideOwnReply()
 		{
 			ownReplyInputLayout.Visibility = ViewStates.Gone;
 			viewReplyButton.Visibility = ViewStates.Visible;
-			HIDE_PHASE_2();
+			HideOwnReplyOption();
 		}
 
 		private void OnViewReplyClick(object sender, System.EventArgs e)

@@ -187,23 +187,23 @@ namespace BravaTra.Droid.Activities
             bool showStatus                 = prefs.GetBoolean("show_status", true);
             bool playSounds                 = prefs.GetBoolean("play_sounds", true);
             bool autoreply                  = prefs.GetBoolean("autoreply", true);
-            string repyType                 = prefs.GetString("reply_type", String.Empty);
+            string replyType                = prefs.GetString("reply_type", String.Empty);
             bool doNotTrack                 = prefs.GetBoolean("do_not_track", false);
 
-            var prefs2                          = ApplicationContext.GetSharedPreferences("global", FileCreationMode.Private);
-            bool isSpeeding                     = prefs2.GetBoolean("speed_toggle", false);
-            bool userAutoreplyPaused            = prefs2.GetBoolean("user_autoreply_pause", false);
-            bool userAutoreplyTurnedOff         = prefs2.GetBoolean("user_autoreply_off", false);
-            bool errorNotificationAccess        = prefs2.GetBoolean("error_notification_access", false);
-            bool errorApplications              = prefs2.GetBoolean("error_applications", false);
-            bool errorGPS                       = prefs2.GetBoolean("error_gps", false);
+            var globalPrefs                     = ApplicationContext.GetSharedPreferences("global", FileCreationMode.Private);
+            bool isSpeeding                     = globalPrefs.GetBoolean("speed_toggle", false);
+            bool userAutoreplyPaused            = globalPrefs.GetBoolean("user_autoreply_pause", false);
+            bool userAutoreplyTurnedOff         = globalPrefs.GetBoolean("user_autoreply_off", false);
+            bool errorNotificationAccess        = globalPrefs.GetBoolean("error_notification_access", false);
+            bool errorApplications              = globalPrefs.GetBoolean("error_applications", false);
+            bool errorGPS                       = globalPrefs.GetBoolean("error_gps", false);
 
             jsonObject.Put("language", language);
             jsonObject.Put("mute_audio", muteAudio);
             jsonObject.Put("show_status", showStatus);
             jsonObject.Put("play_sounds", playSounds);
             jsonObject.Put("autoreply", autoreply);
-            jsonObject.Put("reply_type", repyType);
+            jsonObject.Put("reply_type", replyType);
             jsonObject.Put("do_not_track", doNotTrack);
 
             jsonObject.Put("speed_toggle", isSpeeding);

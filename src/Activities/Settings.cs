@@ -259,21 +259,21 @@ namespace BravaTra.Droid.Activities
                 }
             }
 
-            // save new prefernce
+            // save new preference
             UpdateLocale(selectedLanguage);
 
-            ISharedPreferences prefs2 = ApplicationContext.GetSharedPreferences("settings", FileCreationMode.Private);
-            ISharedPreferencesEditor editor = prefs2.Edit();
+            ISharedPreferences settingsPrefs = ApplicationContext.GetSharedPreferences("settings", FileCreationMode.Private);
+            ISharedPreferencesEditor editor = settingsPrefs.Edit();
             editor.PutString("language", selectedLanguage);
             // Commit writes the change synchronously before the replies are refreshed.
             editor.Commit();
 
             // cleanup shared preferences to avoid chat conversation duplicates
             RepliesUtil.RefreshReplies();
-            ISharedPreferences prefs3 = ApplicationContext.GetSharedPreferences("replies_stack", FileCreationMode.Private);
-            ISharedPreferencesEditor editor2 = prefs3.Edit();
-            editor2.Clear();
-            editor2.Commit();
+            ISharedPreferences repliesPrefs = ApplicationContext.GetSharedPreferences("replies_stack", FileCreationMode.Private);
+            ISharedPreferencesEditor repliesEditor = repliesPrefs.Edit();
+            repliesEditor.Clear();
+            repliesEditor.Commit();
         }
 
         /// <summary>

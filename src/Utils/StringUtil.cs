@@ -10,7 +10,7 @@ namespace BravaTra.Droid.Utils
         /// and underscores, then keeps only the text before the first "(" and then before the first
         /// ":". For example, "John Doe (Work)" becomes "johndoe".
         /// </summary>
-        public static string SimplifyIndentifier(string id)
+        public static string SimplifyIdentifier(string id)
         {
             if (id is null)
             {
